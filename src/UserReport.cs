@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+	
+namespace AutorunApp
+{
+
+	/// <summary>
+	/// Description of UserReport.
+	/// </summary>
+	class UserReport
+	{
+		
+		public UserReport()
+		{
+		}
+		static void Do()
+		{
+			System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
+
+			Process id = new System.Diagnostics.Process();
+
+			ProcessStartInfo StartInfo = id.StartInfo;
+
+			StartInfo.FileName = "dxdiag";
+			StartInfo.Arguments = "/x ''";
+			id.Start();
+			
+		}
+	}
+}
