@@ -402,7 +402,7 @@ namespace AutorunApp
             FormBorderStyle = FormBorderStyle.None;
             SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             TransparencyKey = Color.Magenta;
-            BackgroundImage = Image.FromFile("..\\Data\\Autorun_Fond.bmp");
+            BackgroundImage = Image.FromFile("../Data/Autorun_Fond.bmp");
 
 
             Hide();
