@@ -169,6 +169,7 @@ namespace AutorunApp
 				Stream respStream = resp.GetResponseStream();
 				StreamReader sr = new StreamReader(respStream, System.Text.Encoding.ASCII);
 				string strXML = sr.ReadToEnd();
+				resp.Close();
 		
 		
 				// Parse XML
@@ -199,11 +200,13 @@ namespace AutorunApp
 						{
 							FtpWebRequest requestFile = (FtpWebRequest) HttpWebRequest.Create(m_strDownloadURL);
 							FtpWebResponse respFile = (FtpWebResponse) requestFile.GetResponse();
+							respFile.Close();
 						}
 						else
 						{
 							HttpWebRequest requestFile = (HttpWebRequest) HttpWebRequest.Create(m_strDownloadURL);
 							HttpWebResponse respFile = (HttpWebResponse) requestFile.GetResponse();
+							respFile.Close();
 						}
 					}
 					catch
@@ -250,6 +253,8 @@ namespace AutorunApp
 		{
 			m_bDownloadedFileSuccess = false;
 			m_kProgressForm = new ProgressForm();
+			// The download thread invokes the form at once: its handle must exist before ShowDialog
+			IntPtr hWnd = m_kProgressForm.Handle;
 
 			// Start by downloading the file
 			if(m_strDownloadURL.Contains("ftp://"))
