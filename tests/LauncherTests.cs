@@ -96,6 +96,7 @@ namespace AutorunApp.Tests
             Main main = Open();
             Assert.True(main.buttonPlay.Visible);
             Assert.Equal("Jouer", main.buttonPlay.Text);
+            Assert.Equal("Manual_fr.pdf", Manual(main));
             main.Dispose();
 
             // Not listed: the first active language stays.
@@ -110,7 +111,14 @@ namespace AutorunApp.Tests
             File.WriteAllText(Path.Combine(m_strGameDir, "Config.xml"), "<Config Language=\"fr\"/>");
             main = Open();
             Assert.Equal("Jouer", main.buttonPlay.Text);
+            Assert.Equal("Manual_fr.pdf", Manual(main));
             main.Dispose();
+        }
+
+        /// <summary>The manual link that the chosen Language node gave.</summary>
+        static string Manual(Main main)
+        {
+            return (string)typeof(Main).GetField("m_strManual", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
         }
 
         [Fact]
