@@ -286,10 +286,10 @@ namespace AutorunApp
 			}
 			else
 			{
+				// The last write follows the last progress: wait for it before trusting the result
+				m_DownloadThread.Join();
 				if(m_bDownloadedFileSuccess)
 				{
-					m_DownloadThread.Join();
-
 					// Launch the auto-downloaded file
 					Process runUpdate = new Process();
 					ProcessStartInfo StartInfo = runUpdate.StartInfo;
@@ -374,6 +374,7 @@ namespace AutorunApp
 			catch
 			{
 				// Aborted!
+				m_bDownloadedFileSuccess = false;
 				stream.Close();
 				binrecv.Close();
 				fs.Close();
@@ -464,6 +465,7 @@ namespace AutorunApp
 			catch
 			{
 				// Aborted!
+				m_bDownloadedFileSuccess = false;
 				stream.Close();
 				binrecv.Close();
 				fs.Close();

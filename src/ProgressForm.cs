@@ -32,6 +32,8 @@ namespace AutorunApp
 		public void UpdateProgress(string strFile, long downloaded, long total)
 		{
 			this.labelFile.Text = strFile;
+			// Complete only at the last byte: whole kilobytes match early, and never under 1 KB
+			bool bComplete = (total > 0 && downloaded == total);
 			downloaded /= 1024;
 			total /= 1024;
 			if(total > 0)
@@ -52,13 +54,12 @@ namespace AutorunApp
 					this.labelStatus.Text = this.labelStatus.Text.Replace("${SPEED}", dlSpeed.ToString());
 					this.labelStatus.Text = this.labelStatus.Text.Replace("${TIME}",time.ToString());
 				}
+			}
 
-
-				if(total == downloaded)
-				{
-					this.DialogResult = DialogResult.OK;
-					Close();
-				}
+			if(bComplete)
+			{
+				this.DialogResult = DialogResult.OK;
+				Close();
 			}
 
 		}

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -11,7 +12,7 @@ namespace AutorunApp.Tests
 {
     /// <summary>
     /// Against an update server on localhost: m_strAnswer answers the version query, /patch.exe
-    /// is served slowly, anything else is missing.
+    /// is served slowly, /small.exe (2 KB) at once, anything else is missing.
     /// </summary>
     public class AutopatchTests : IDisposable
     {
@@ -82,6 +83,11 @@ namespace AutorunApp.Tests
                         Thread.Sleep(50);
                     }
                 }
+                else if (context.Request.Url.AbsolutePath == "/small.exe")
+                {
+                    resp.ContentLength64 = 2048;
+                    resp.OutputStream.Write(new byte[2048], 0, 2048);
+                }
                 else
                     resp.StatusCode = 404;
                 resp.Close();
@@ -151,7 +157,24 @@ namespace AutorunApp.Tests
 
             Assert.Equal("patch.exe", shownFile);
             Assert.False(File.Exists(partial));
+
+            // A full disk fails the last write, after the last progress: the patch is not run.
+            string full = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "small.exe");
+            symlink("/dev/full", full);
+            try
+            {
+                autopatch = Query(m_strServer + "autopatch", Download("small.exe"));
+                Assert.False(autopatch.IsUpdated());
+                autopatch.DownloadAndInstall("/SP- /SILENT");
+            }
+            finally
+            {
+                File.Delete(full);
+            }
         }
+
+        [DllImport("libc")]
+        static extern int symlink(string target, string link);
 
         [Fact]
         public void ProgressShowsStatusAndClosesWhenComplete()
@@ -167,9 +190,19 @@ namespace AutorunApp.Tests
             Assert.DoesNotContain("${", form.Controls["labelStatus"].Text);
             Assert.NotEqual(DialogResult.OK, form.DialogResult);
 
-            form.UpdateProgress("patch.exe", 4096, 4096);
+            // Within the last partial kilobyte the download goes on.
+            form.UpdateProgress("patch.exe", 4096, 4196);
+            Assert.NotEqual(DialogResult.OK, form.DialogResult);
+
+            form.UpdateProgress("patch.exe", 4196, 4196);
             Assert.Equal(DialogResult.OK, form.DialogResult);
             Assert.True(form.IsDisposed);
+
+            // A download under 1 KB closes too.
+            ProgressForm small = new ProgressForm();
+            small.Show();
+            small.UpdateProgress("patch.exe", 500, 500);
+            Assert.Equal(DialogResult.OK, small.DialogResult);
         }
     }
 }
