@@ -151,14 +151,14 @@ namespace AutorunApp
 
 
 			// Write mandatory args
-			strRequest+= "game="+m_strGame;
-			strRequest+= "&protection="+m_strProtection;
-			strRequest+= "&version="+m_strVersion;
-			strRequest+= "&master="+m_strMaster;
+			strRequest+= "game="+Uri.EscapeDataString(m_strGame);
+			strRequest+= "&protection="+Uri.EscapeDataString(m_strProtection);
+			strRequest+= "&version="+Uri.EscapeDataString(m_strVersion);
+			strRequest+= "&master="+Uri.EscapeDataString(m_strMaster);
 
             // Optionnal args
             if (m_strComments != "")
-				strRequest += "&comments=" + m_strComments;
+				strRequest += "&comments=" + Uri.EscapeDataString(m_strComments);
 
 			try
 			{
