@@ -171,7 +171,7 @@ namespace AutorunApp
 
                 if (this.Image != null)
                 {
-                    g.DrawImage(this.Image, e.ClipRectangle);
+                    g.DrawImage(this.Image, this.ClientRectangle);
                 }
 
                 // display text only when requested
@@ -179,7 +179,7 @@ namespace AutorunApp
                 if (m_bImageOnly == false)
                 {
                     // Text offset
-                    Rectangle r = e.ClipRectangle;
+                    Rectangle r = this.ClientRectangle;
                     // The text stays centred but in a shifted box. For example, text_x=20 on a
                     // 100-wide button centres it at x=70.
                     r.X = r.X + m_textX;
