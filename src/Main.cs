@@ -487,9 +487,8 @@ namespace AutorunApp
                 ProcessStartInfo procinfo = proc.StartInfo;
 
                 // Values starting with http: or https: open as they are; anything else is relative
-                // to the game directory. A value shorter than six characters makes Substring
-                // throw, and the catch leaves the click with no effect.
-                if (m_strReadme.Substring(0, 6) == "https:" || m_strReadme.Substring(0, 5) == "http:")
+                // to the game directory.
+                if (m_strReadme.StartsWith("https:") || m_strReadme.StartsWith("http:"))
                 {
                     procinfo.FileName = m_strReadme;
                 }
@@ -513,7 +512,7 @@ namespace AutorunApp
                 ProcessStartInfo procinfo = proc.StartInfo;
 
                 // Same rule as for the readme.
-                if (m_strManual.Substring(0, 6) == "https:" || m_strManual.Substring(0, 5) == "http:")
+                if (m_strManual.StartsWith("https:") || m_strManual.StartsWith("http:"))
                 {
                     procinfo.FileName = m_strManual;
                 }
