@@ -24,7 +24,7 @@ namespace AutorunApp
             {
                 // "-path dir" changes the current directory, which every relative "..\\Data" path
                 // resolves against. It must come before DB and Main are created.
-                if ( args[i] == "-path" ) 
+                if ( args[i] == "-path" && i + 1 < args.Length ) 
                 {
                     i++;
                     string argPath = args[i];
@@ -40,6 +40,8 @@ namespace AutorunApp
             {
                 m_DB = new DB("..\\Data\\Strings.xml");
                 Application.Run(new Main());
+                // The mutex must live as long as the window, or a collection releases it
+                GC.KeepAlive(mutex);
 
                 Environment.Exit(-1);
             }
