@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Windows;
-
-public delegate void DelegateProgress(string strFile, long downloaded, long total);
-public delegate void DelegateCancel();
 	
 namespace AutorunApp
 {
