@@ -113,7 +113,7 @@ namespace AutorunApp
             Color transparent = Color.FromArgb(TransparencyKey.R, TransparencyKey.G, TransparencyKey.B);
 
             GraphicsPath region = new GraphicsPath();
-            Bitmap temp = (Bitmap)BackgroundImage;
+            Bitmap bitmap = (Bitmap)BackgroundImage;
             int back_w = BackgroundImage.Width;
             int back_h = BackgroundImage.Height;
             if (back_w < 0)
@@ -124,12 +124,12 @@ namespace AutorunApp
             {
                 for (int x = 0; x < back_w; x++)
                 {
-                    if (temp.GetPixel(x, y) != transparent)
+                    if (bitmap.GetPixel(x, y) != transparent)
                     {
                         int left = x;
                         // Moves x past the whole run. The outer loop's x++ then skips the pixel
                         // that ended the run, which is either transparent or past the row end.
-                        while (x < back_w && temp.GetPixel(x, y) != transparent)
+                        while (x < back_w && bitmap.GetPixel(x, y) != transparent)
                         {
                             x++;
                         }
@@ -252,15 +252,15 @@ namespace AutorunApp
                 this.buttonReadme.ReadXML(doc, null);
 
                 // read custom buttons
-                XmlNodeList nodes2 = doc.SelectNodes("/Autorun/UserInterface/Button");
-                for (int i = 0; i < nodes2.Count; i++)
+                XmlNodeList buttonNodes = doc.SelectNodes("/Autorun/UserInterface/Button");
+                for (int i = 0; i < buttonNodes.Count; i++)
                 {
                     // Custom buttons receive their node directly, so the generated name is never
                     // used for lookup. Their clicks run the node's Link.
                     AutorunButton btn = new AutorunButton("Button" + i.ToString());
                     Controls.Add(btn);
                     btn.MouseClick += new System.Windows.Forms.MouseEventHandler(button_Click);
-                    btn.ReadXML(doc, nodes2.Item(i));
+                    btn.ReadXML(doc, buttonNodes.Item(i));
                     this.buttons.Add(btn);
                 }
 

@@ -17,13 +17,13 @@ namespace AutorunApp
 		{
 			System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
 
-			Process id = new System.Diagnostics.Process();
+			Process proc = new System.Diagnostics.Process();
 
-			ProcessStartInfo StartInfo = id.StartInfo;
+			ProcessStartInfo StartInfo = proc.StartInfo;
 
 			StartInfo.FileName = "dxdiag";
 			StartInfo.Arguments = "/x ''";
-			id.Start();
+			proc.Start();
 			
 		}
 	}
