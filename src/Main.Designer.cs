@@ -31,7 +31,7 @@ namespace AutorunApp
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Autorun";
             this.TransparencyKey = System.Drawing.Color.Magenta;
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.Main_Load);
             this.ResumeLayout(false);
         }
 

@@ -392,12 +392,12 @@ namespace AutorunApp
 
         #endregion
 
-        #region Message handlers (form1)
+        #region Message handlers (main)
         /// <summary>
         /// The image is set and the window sized before DefineShapedForm reads them. The window
         /// stays hidden while the region is built.
         /// </summary>
-        private void Form1_Load(System.Object sender, System.EventArgs e)
+        private void Main_Load(System.Object sender, System.EventArgs e)
         {
             FormBorderStyle = FormBorderStyle.None;
             SetStyle(ControlStyles.SupportsTransparentBackColor, true);

@@ -45,7 +45,7 @@ partial class ProgressForm
 		this.DownloadProgressBar.Size = new System.Drawing.Size(225, 23);
 		this.DownloadProgressBar.Style = System.Windows.Forms.ProgressBarStyle.Continuous;
 		this.DownloadProgressBar.TabIndex = 0;
-		this.DownloadProgressBar.Click += new System.EventHandler(this.progressBar1_Click);
+		this.DownloadProgressBar.Click += new System.EventHandler(this.DownloadProgressBar_Click);
 		// 
 		// buttonCancel
 		// 
@@ -65,7 +65,7 @@ partial class ProgressForm
 		this.labelFile.Size = new System.Drawing.Size(20, 13);
 		this.labelFile.TabIndex = 3;
 		this.labelFile.Text = "file";
-		this.labelFile.Click += new System.EventHandler(this.labelDownloaded_Click);
+		this.labelFile.Click += new System.EventHandler(this.labelFile_Click);
 		// 
 		// labelStatus
 		// 

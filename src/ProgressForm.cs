@@ -62,11 +62,11 @@ namespace AutorunApp
 		}
 		public DelegateProgress m_DelegateProgress;
 		public DelegateCancel m_DelegateCancel;
-		void labelDownloaded_Click(object sender, EventArgs e)
+		void labelFile_Click(object sender, EventArgs e)
 		{
 		
 		}
-		void progressBar1_Click(object sender, EventArgs e)
+		void DownloadProgressBar_Click(object sender, EventArgs e)
 		{
 		
 		}

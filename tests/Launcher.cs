@@ -66,7 +66,7 @@ namespace AutorunApp.Tests
             key.Close();
         }
 
-        /// <summary>Main as Program.Main creates it, shown so that Form1_Load runs.</summary>
+        /// <summary>Main as Program.Main creates it, shown so that Main_Load runs.</summary>
         public Main Open()
         {
             Main main = new Main();
